@@ -264,8 +264,8 @@ namespace Utilidades
 
         /// <summary>
         /// Each fragment ending in "/&gt;" adds one entry numbered from 1, e.g.
-        /// sNombreAtributo1=..., sNombreAtributo2=.... The value is the second token after
-        /// splitting on spaces and "=".
+        /// sNombreAtributo1=..., sNombreAtributo2=.... The value is the token that follows the first
+        /// attribute's name after splitting on spaces and "=".
         /// </summary>
         protected string getAtributosXML(string sXml, string sNombreAtributo)
         {
@@ -276,7 +276,7 @@ namespace Utilidades
             foreach (string strNodo in arrNodos)
             {
                 string[] arrPartesNodo = strNodo.Split(new string[] { " ", "=" }, StringSplitOptions.RemoveEmptyEntries);
-                atributos.Append(sNombreAtributo).Append(intContador).Append("=" + arrPartesNodo[1] + " ");
+                atributos.Append(sNombreAtributo).Append(intContador).Append("=" + arrPartesNodo[2] + " ");
                 intContador++;
             }
             // Drops the trailing space. An empty input returns an empty string.

@@ -65,7 +65,7 @@ namespace Utilidades.Documento
         }
         public bool SetValorAtrubuto(string ruta,string valor,string atributo)
         {
-            return Principal.SetAtributoNodo(ruta,valor,atributo);
+            return Principal.SetAtributoNodo(ruta,atributo,valor);
         }
         public bool SetAtributos(string ruta, string atributos)
         {

@@ -34,7 +34,7 @@ namespace Utilidades
         private string validateDefaultInstnace(string cadenaCon){
             if(cadenaCon.ToUpper().Contains("MSSQLSERVER"))
             {
-                cadenaCon = cadenaCon.Replace("MSSQLSERVER", "");
+                cadenaCon = cadenaCon.Replace("\\MSSQLSERVER", "");
             }
             return cadenaCon;
         }
@@ -173,10 +173,9 @@ namespace Utilidades
                 }
                 dataReader = cmdQuery.ExecuteReader();
                 dtResultado.Load(dataReader);
-                // A query that returns no rows fails here and ends in the general catch. The
-                // previous TotalRegistros and current row are then left in place.
-                this.drFilaActual = dtResultado.Rows[0];
+                // A query that returns no rows leaves no current row, so hayRegistros turns false.
                 this.TotalRegistros = dtResultado.Rows.Count;
+                this.drFilaActual = TotalRegistros > 0 ? dtResultado.Rows[0] : null;
                 return "";
             }
             catch (SqlException ex)

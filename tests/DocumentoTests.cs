@@ -67,6 +67,18 @@ namespace Utilidades.Tests
         }
 
         [Fact]
+        public void LosAdicionalesCuelganDeAdicionalPorLlave()
+        {
+            var nom = new AdicionalesNOM();
+            nom.setAtributos("NOM10001", "codigo=\"E1\" ");
+            nom.addAtributos("NOM10001", "nombre=\"Ana\" ");
+            nom.setAtributos("NOHAY", "x=\"1\"");
+            Assert.StartsWith("<Adicionales > <Adicional > <NOMEMPLEADOS codigo=\"E1\" nombre=\"Ana\" />", SinEspacios(nom.getNodo("Adicionales").ToString()));
+            Assert.StartsWith("<Adicional > <NOMMOVIMIENTOS />", SinEspacios(new AdicionalesNOMDET().getNodo("Adicional").ToString()));
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => nom.getNodo("NOHAY"));
+        }
+
+        [Fact]
         public void UneLosAtributosDeFragmentosXml()
         {
             var app = new AplicativoPrueba(null);

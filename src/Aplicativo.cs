@@ -187,7 +187,7 @@ namespace Utilidades
             //Procesar los valores de los atributos, por si hay valores diferentes que deban ser unidos
 
             foreach (KeyValuePair<string, string> attr in attrs)
-                atributos.Append(attr.Key).Append("=\"").Append(attr.Value).Append("\" ");
+                atributos.Append(attr.Key).Append("=\"").Append(System.Security.SecurityElement.Escape(attr.Value)).Append("\" ");
 
             return atributos.ToString();
         }
@@ -228,7 +228,7 @@ namespace Utilidades
             //Procesar los valores de los atributos, por si hay valores diferentes que deban ser unidos
 
             foreach (KeyValuePair<string, string> attr in attrs)
-                atributos.Append(attr.Key).Append("=\"").Append(attr.Value).Append("\" ");
+                atributos.Append(attr.Key).Append("=\"").Append(System.Security.SecurityElement.Escape(attr.Value)).Append("\" ");
 
             return atributos.ToString();
         }

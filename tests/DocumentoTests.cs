@@ -84,6 +84,7 @@ namespace Utilidades.Tests
             var app = new AplicativoPrueba(null);
             Assert.Equal("Impuesto=\"002\" Tasa=\"0.160000, 0.080000\" ",
                 app.Xml("<Traslado Impuesto=\"002\" Tasa=\"0.160000\"/><Traslado Tasa=\"0.080000\"/>"));
+            Assert.Equal("Nombre=\"A &amp; B\" ", app.Xml("<Emisor Nombre=\"A &amp; B\"/>"));
             Assert.Equal("Importe1=\"16.00\" Importe2=\"8.00\"",
                 app.Xml("<Traslado Importe=\"16.00\"/><Traslado Importe=\"8.00\"/>", "Importe"));
             Assert.Equal("", app.Xml("", "Importe"));

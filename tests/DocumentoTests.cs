@@ -52,6 +52,9 @@ namespace Utilidades.Tests
             Assert.True(doc.SetValorAtrubuto("DocumentoComercial/Emisor", "Empresa", "nombre"));
             Assert.True(doc.SetValorAtrubuto("DocumentoComercial/Emisor", "BBB", "rfc"));
             Assert.Contains("<Emisor nombre=\"Empresa\" rfc=\"BBB\" >", SinEspacios(doc.ToString()));
+            Assert.True(doc.SetAtributos("DocumentoComercial/Receptor", "nombrecorto=\"NC\" nombre=\"A\""));
+            Assert.True(doc.SetValorAtrubuto("DocumentoComercial/Receptor", "B", "nombre"));
+            Assert.Contains("<Receptor nombrecorto=\"NC\" nombre=\"B\" >", SinEspacios(doc.ToString()));
             Assert.False(doc.SetValorAtrubuto("DocumentoComercial/Conceptos/Concepto", "1", "clave"));
             Assert.False(doc.SetAtributos("DocumentoComercial/Emisor[1]", "rfc=\"C\""));
             Assert.False(doc.Impuesto.SetAtributoTraslado("Importe=\"1\"", 4));

@@ -122,13 +122,14 @@ namespace Utilidades.Documento
             try
             {
                 Nodo nodo = GetNodo(ruta);
-                if (nodo.Atributos.Contains(atributo))
+                // The name is matched whole: at the start or after a space, and followed by an equals
+                // sign and a quote.
+                int atributoPos = (" " + nodo.Atributos).IndexOf(" " + atributo + "=\"");
+                if (atributoPos >= 0)
                 {
-                    int atributoPos = nodo.Atributos.IndexOf(atributo);
-                    // The existing value ends at the next quote followed by a space. Everything
-                    // from the attribute name up to that quote is removed before the new value is
-                    // appended.
-                    int valorPos = nodo.Atributos.IndexOf("\" ", atributoPos);
+                    // The existing value ends at the quote that closes it. Everything from the
+                    // attribute name up to that quote is removed before the new value is appended.
+                    int valorPos = nodo.Atributos.IndexOf("\"", atributoPos + atributo.Length + 2);
                     nodo.Atributos = nodo.Atributos.Remove(atributoPos, valorPos - atributoPos + 1);
                 }
                 // Double quotes in the value become single quotes, so the attribute stays

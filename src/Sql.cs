@@ -29,12 +29,14 @@ namespace Utilidades
         public Sql() { }
 
         /// <summary>
-        /// The default instance name is removed so that the data source names the server alone.
+        /// The default instance name, in any case, is removed from the data source alone, so that it
+        /// names the server alone.
         /// </summary>
         private string validateDefaultInstnace(string cadenaCon){
             if(cadenaCon.ToUpper().Contains("MSSQLSERVER"))
             {
-                cadenaCon = cadenaCon.Replace("\\MSSQLSERVER", "");
+                cadenaCon = System.Text.RegularExpressions.Regex.Replace(cadenaCon, @"^(Data Source=[^;]*)\\MSSQLSERVER;", "$1;",
+                    System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             }
             return cadenaCon;
         }

@@ -76,19 +76,19 @@ namespace Utilidades
             {
                 // The alias joins the table's last two characters with the column, e.g. "MGW10008"
                 // and "CFOLIO" give "T_08CFOLIO". The table name needs at least two characters.
-                string tabla = "T_" + campos[i].Substring(campos[i].Length - 2) + campos[i + 1];
+                string alias = "T_" + campos[i].Substring(campos[i].Length - 2) + campos[i + 1];
                 if (dicCampos.ContainsKey(campos[i]))
                 {
                     // This substring check keeps a column from being listed twice when the same
                     // pair is registered again.
-                    if (!dicCampos[campos[i]].Contains(campos[i] + "." + campos[i + 1] + " as " + tabla))
-                        dicCampos[campos[i]] += "," + campos[i] + "." + campos[i + 1] + " as " + tabla;
+                    if (!dicCampos[campos[i]].Contains(campos[i] + "." + campos[i + 1] + " as " + alias))
+                        dicCampos[campos[i]] += "," + campos[i] + "." + campos[i + 1] + " as " + alias;
                 }
                 else
-                    dicCampos.Add(campos[i], campos[i] + "." + campos[i + 1] + " as " + tabla);
+                    dicCampos.Add(campos[i], campos[i] + "." + campos[i + 1] + " as " + alias);
 
-                if (!dicAtributos.ContainsKey(tabla))
-                    dicAtributos.Add(tabla, campos[i + 1]);
+                if (!dicAtributos.ContainsKey(alias))
+                    dicAtributos.Add(alias, campos[i + 1]);
             }
         }
 

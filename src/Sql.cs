@@ -32,7 +32,7 @@ namespace Utilidades
         /// The default instance name, in any case, is removed from the data source alone, so that it
         /// names the server alone.
         /// </summary>
-        private string validateDefaultInstnace(string cadenaCon){
+        private string validateDefaultInstance(string cadenaCon){
             if(cadenaCon.ToUpper().Contains("MSSQLSERVER"))
             {
                 cadenaCon = System.Text.RegularExpressions.Regex.Replace(cadenaCon, @"^(Data Source=[^;]*)\\MSSQLSERVER;", "$1;",
@@ -47,7 +47,7 @@ namespace Utilidades
             {
                 cadenaConexion = sconexion.Replace("@ip", ip).Replace("@instancia", instancia).Replace
                     ("@catalog", catalogo).Replace("@usuario", usuario).Replace("@psw", contrasena);
-                conexion = new SqlConnection(validateDefaultInstnace(cadenaConexion));
+                conexion = new SqlConnection(validateDefaultInstance(cadenaConexion));
                 conexion.Open();
             }
             catch (Exception ex)
@@ -80,7 +80,7 @@ namespace Utilidades
            }
            try
            {
-               conexion = new SqlConnection(validateDefaultInstnace(cadenaConexion));
+               conexion = new SqlConnection(validateDefaultInstance(cadenaConexion));
                conexion.Open();
                return "";
            }
@@ -106,7 +106,7 @@ namespace Utilidades
             {
                 if (!ExisteConexion())
                 {
-                    conexion = new SqlConnection(validateDefaultInstnace(cadenaConexion));
+                    conexion = new SqlConnection(validateDefaultInstance(cadenaConexion));
                     conexion.Open();
                 }
                 return "";
@@ -185,9 +185,9 @@ namespace Utilidades
                 // SQL errors are returned as joined text, logged, and the query text is written
                 // through m_Debug.
                 string strErrores = "";
-                foreach (SqlError errors in ex.Errors)
-                    strErrores += "LineNumber: " + errors.LineNumber + 
-                        "\nMessage: " + errors.Message + "\nError Number: " + errors.Number;
+                foreach (SqlError error in ex.Errors)
+                    strErrores += "LineNumber: " + error.LineNumber + 
+                        "\nMessage: " + error.Message + "\nError Number: " + error.Number;
                 SaciLog.Logger.Write(new LogEntry("ErrorSQL " + strErrores, "Exception", 1, 1, TraceEventType.Error, "Utilidades SQL Ejecuta Query"));
                 m_Debug("queryError", query);
                 return strErrores;
@@ -337,13 +337,13 @@ namespace Utilidades
         }
     
         /// <summary>
-        /// Writes only when the folder exists at the root of the current drive. Each '⌂' in b
+        /// Writes only when the folder exists at the root of the current drive. Each '⌂' in texto
         /// starts a new line, and any error is ignored.
         /// </summary>
-        public void m_Debug(string a, string b) {
+        public void m_Debug(string nombre, string texto) {
             try {
                 if (System.IO.Directory.Exists("\\garlaria\\"))
-                    System.IO.File.WriteAllLines("\\garlaria\\GARLARIA_" + a + ".txt", b.Split(new char[] { '⌂' }));
+                    System.IO.File.WriteAllLines("\\garlaria\\GARLARIA_" + nombre + ".txt", texto.Split(new char[] { '⌂' }));
             } catch { }
         }
     }

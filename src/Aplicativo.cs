@@ -170,8 +170,6 @@ namespace Utilidades
 
             foreach (XmlNode node in XDocto.SelectNodes("/XML/*"))
             {
-                string name = node.OuterXml;
-
                 foreach (XmlAttribute attr in node.Attributes)
                 {
                     // Attributes of the same name across nodes are merged. For example, Tasa="16"
@@ -205,22 +203,20 @@ namespace Utilidades
 
             foreach (XmlNode node in XDocto.SelectNodes("/XML/*"))
             {
-                string name = node.OuterXml;
-
                 foreach (XmlAttribute attr in node.Attributes)
                 {
                     if (attrs.ContainsKey(attr.Name))
                     {
                         //Modificación para que al regresar el porcentaje impuesto, no sea en texto abreviado.
-                        if (attr.Name.ToString().Contains("Porcentaje") && version == "3.3") attrs[attr.Name] = attrs[attr.Name] + ", " + attr.Value.ToString();
-                        else attrs[attr.Name] = attrs[attr.Name] + ", " + deleteRightZeros(attr.Value.ToString());
+                        if (attr.Name.Contains("Porcentaje") && version == "3.3") attrs[attr.Name] = attrs[attr.Name] + ", " + attr.Value;
+                        else attrs[attr.Name] = attrs[attr.Name] + ", " + deleteRightZeros(attr.Value);
                     }
                         
                     else
                     {
                         //Modificación para que al regresar el porcentaje impuesto, no sea en texto abreviado.
-                        if (attr.Name.ToString().Contains("Porcentaje") && version == "3.3") attrs.Add(attr.Name, attr.Value.ToString());
-                        else attrs.Add(attr.Name, deleteRightZeros(attr.Value.ToString()));
+                        if (attr.Name.Contains("Porcentaje") && version == "3.3") attrs.Add(attr.Name, attr.Value);
+                        else attrs.Add(attr.Name, deleteRightZeros(attr.Value));
                     }
                 }
             }
@@ -270,8 +266,7 @@ namespace Utilidades
         protected string getAtributosXML(string sXml, string sNombreAtributo)
         {
             StringBuilder atributos = new StringBuilder();
-            string strVariosXml = sXml;
-            string[] arrNodos = strVariosXml.Split(new string[] { "/>" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] arrNodos = sXml.Split(new string[] { "/>" }, StringSplitOptions.RemoveEmptyEntries);
             int intContador = 1;
             foreach (string strNodo in arrNodos)
             {

@@ -203,7 +203,7 @@ namespace Utilidades
         /// </summary>
         public bool hayRegistros()
         {
-            return (this.dataReader != null && this.TotalRegistros > iFilaActual) ? true : false;
+            return this.dataReader != null && this.TotalRegistros > iFilaActual;
         }
 
         #region Atributos
@@ -236,7 +236,7 @@ namespace Utilidades
                 result += "\" ";
             }
             catch { }
-            return result.ToString();
+            return result;
         }
 
         internal string getValorAtributo(string campo)
@@ -299,7 +299,6 @@ namespace Utilidades
         /// </summary>
         internal string getValorAtributoCompuesto(string campo)
         {
-            DateTime minValue = new DateTime(1899, 12, 30);
             if (this.dataReader != null && TotalRegistros > iFilaActual)
             {
                 try
@@ -333,7 +332,7 @@ namespace Utilidades
 
         public bool ExisteConexion()
         {
-            return (conexion != null && System.Data.ConnectionState.Open == this.conexion.State) ? true : false;
+            return conexion != null && System.Data.ConnectionState.Open == this.conexion.State;
         }
     
         /// <summary>
